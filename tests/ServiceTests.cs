@@ -92,5 +92,17 @@ namespace MovieMaker.Communication.Tests
             Assert.False(services.Container.ExistServer(EPort.Port9090));
         }
 
+        [Fact]
+        public void CloseCppProcessEndsTheServicesInTheApplicationFolder()
+        {
+            using Services services = new Services();
+            Assert.True(services.Container.Start(EPort.Port9090));
+            services.Container.CloseCppProcess();
+            Assert.True(Gone(services, EPort.Port9090));
+
+            // The connection broke under the client: the send fails and leaves the port closed.
+            Assert.Equal(string.Empty, services.Container.Send(EPort.Port9090, services.Container.BuildCommand(MovieCommand.Command_CheckDecodeHwaccelAbility)));
+            Assert.True(services.Container.IsClosed(EPort.Port9090));
+        }
     }
 }

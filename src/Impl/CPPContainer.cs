@@ -335,7 +335,7 @@ namespace MovieMaker.Communication.Impl
         /// </summary>
         private void CloseProcess(string name)
         {
-            string modulePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().CodeBase.Replace("file:///", ""));
+            string modulePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             Process[] allProcess = Process.GetProcessesByName(name);
             foreach (Process p in allProcess)
             {
