@@ -65,6 +65,10 @@ namespace MovieMaker.Communication.Tests
             string empty = null;
             services.Container.SendAsync(EPort.Port9090, new CommandModel(), reply => empty = reply);
             Assert.Equal(string.Empty, empty);
+
+            // A callback that throws leaves the port's queue sending.
+            services.Container.SendAsync(EPort.Port9090, models[0], reply => throw new InvalidOperationException());
+            Assert.Equal(models[1].JsonCommand, services.Container.Send(EPort.Port9090, models[1], 5000));
         }
 
         [Fact]

@@ -84,7 +84,14 @@ namespace MovieMaker.Communication.Impl
                         string result = Send(message.Cmd);
                         if(null != message.FunCallbak)
                         {
-                            message.FunCallbak(result);
+                            try
+                            {
+                                message.FunCallbak(result);
+                            }
+                            catch (Exception ex)
+                            {
+                                _Logger.Log(LogFactory.LogType.ERROR, ex.Message, ex);
+                            }
                         }
                         // Marks that at least one command went out since the last notification, so
                         // an idle queue does not raise completion again.
