@@ -83,8 +83,7 @@ namespace MovieMaker.Communication
             m_semaphore.WaitOne();
             try
             {
-                string result = m_client.SendCommand(command, comdType);
-                return result;
+                return m_client.SendCommand(command, comdType);
             }
             finally
             {

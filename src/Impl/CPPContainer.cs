@@ -161,26 +161,19 @@ namespace MovieMaker.Communication.Impl
         /// </summary>
         private void Init()
         {
-            MovieMakerClient _renderServer9090 = new MovieMakerClient(m_logger, m_strCachePath ,9090, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9090] = _renderServer9090;
+            m_dicMovieMakerClient[EPort.Port9090] = new MovieMakerClient(m_logger, m_strCachePath ,9090, m_stStartConfig);
 
-            MovieMakerClient _renderServer9099 = new MovieMakerClient(m_logger, m_strCachePath ,9099, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9099] = _renderServer9099;
+            m_dicMovieMakerClient[EPort.Port9099] = new MovieMakerClient(m_logger, m_strCachePath ,9099, m_stStartConfig);
 
-            MovieMakerClient _renderServer9091 = new MovieMakerClient(m_logger, m_strCachePath, 9091, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9091] = _renderServer9091;
+            m_dicMovieMakerClient[EPort.Port9091] = new MovieMakerClient(m_logger, m_strCachePath, 9091, m_stStartConfig);
 
-            MovieMakerClient _renderServer9100 = new MovieMakerClient(m_logger, m_strCachePath, 9100, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9100] = _renderServer9100;
+            m_dicMovieMakerClient[EPort.Port9100] = new MovieMakerClient(m_logger, m_strCachePath, 9100, m_stStartConfig);
 
-            MovieMakerClient _renderServer9101 = new MovieMakerClient(m_logger, m_strCachePath, 9101, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9101] = _renderServer9101;
+            m_dicMovieMakerClient[EPort.Port9101] = new MovieMakerClient(m_logger, m_strCachePath, 9101, m_stStartConfig);
 
-            MovieMakerClient _renderServer9102 = new MovieMakerClient(m_logger, m_strCachePath, 9102, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9102] = _renderServer9102;
+            m_dicMovieMakerClient[EPort.Port9102] = new MovieMakerClient(m_logger, m_strCachePath, 9102, m_stStartConfig);
 
-            MovieMakerClient _renderServer9103 = new MovieMakerClient(m_logger, m_strCachePath, 9103, m_stStartConfig);
-            m_dicMovieMakerClient[EPort.Port9103] = _renderServer9103;
+            m_dicMovieMakerClient[EPort.Port9103] = new MovieMakerClient(m_logger, m_strCachePath, 9103, m_stStartConfig);
         }
 
         /// <summary>
