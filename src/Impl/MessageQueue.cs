@@ -22,7 +22,7 @@ namespace MovieMaker.Communication.Impl
 
         private MovieMakerClient _MovieMakerClient;
 
-        private readonly CancellationTokenSource _CancellationToken;
+        private readonly CancellationTokenSource _CancellationTokenSource;
 
         private SemaphoreSlim _SemaphoreSlim;
 
@@ -44,7 +44,7 @@ namespace MovieMaker.Communication.Impl
             // Starts at 0 with a maximum of 1, so it works as a wake-up signal; Enqueue releases
             // it only when the count is 0, which avoids SemaphoreFullException.
             this._SemaphoreSlim = new SemaphoreSlim(0, 1);
-            _CancellationToken = new CancellationTokenSource();
+            _CancellationTokenSource = new CancellationTokenSource();
             Task.Factory.StartNew(Run,TaskCreationOptions.LongRunning);
         }
 
@@ -74,7 +74,7 @@ namespace MovieMaker.Communication.Impl
         /// </summary>
         private void Run()
         {
-            while(!_CancellationToken.IsCancellationRequested)
+            while(!_CancellationTokenSource.IsCancellationRequested)
             {
                 if(!_MessageQueue.IsEmpty)
                 {
@@ -172,7 +172,7 @@ namespace MovieMaker.Communication.Impl
 
         public void Stop()
         {
-            _CancellationToken.Cancel();
+            _CancellationTokenSource.Cancel();
         }
 
         /// <summary>
